@@ -1,0 +1,13 @@
+using Microsoft.Maui.Controls.Xaml;
+
+namespace better_browser
+{
+	public partial class AppShell : global::Microsoft.Maui.Controls.Shell
+	{
+		public AppShell()
+		{
+			// Loads the XAML that registers MainPage as the only shell route.
+			InitializeComponent();
+		}
+	}
+}
