@@ -19,11 +19,12 @@ namespace filterlists
 
         public static async Task Main(string[] args)
         {
-            var leaf = MakeCertificates(args[1]);
-            var listFolder = Path.Combine(AppContext.BaseDirectory, "lists");
-
             var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
             listener.Start();
+
+            // Made once the port listens, since the CA file tells the test command it is ready.
+            var leaf = MakeCertificates(args[1]);
+            var listFolder = Path.Combine(AppContext.BaseDirectory, "lists");
             while (true)
             {
                 var client = await listener.AcceptTcpClientAsync();
@@ -65,7 +66,6 @@ namespace filterlists
                 new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
             using var signed = leafRequest.Create(ca, now.AddDays(-1), now.AddDays(1), RandomNumberGenerator.GetBytes(8));
 
-            // Written last: the test command waits for this file to know the proxy is ready.
             File.WriteAllText(caFile + ".tmp", ca.ExportCertificatePem());
             File.Move(caFile + ".tmp", caFile, true);
             return signed.CopyWithPrivateKey(leafKey);
