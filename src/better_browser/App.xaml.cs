@@ -2,7 +2,7 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace better_browser
 {
-	public partial class App : global::Microsoft.Maui.Controls.Application
+	public partial class App : Application
 	{
 		public App()
 		{
@@ -12,9 +12,9 @@ namespace better_browser
 		/// <summary>
 		/// Each window gets its own AppShell instance, so shell navigation state is per window.
 		/// </summary>
-		protected override global::Microsoft.Maui.Controls.Window CreateWindow(global::Microsoft.Maui.IActivationState activationState)
+		protected override Window CreateWindow(IActivationState activationState)
 		{
-			return new global::Microsoft.Maui.Controls.Window(new AppShell());
+			return new Window(new AppShell());
 		}
 	}
 }

@@ -2,7 +2,7 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace better_browser
 {
-	public partial class AppShell : global::Microsoft.Maui.Controls.Shell
+	public partial class AppShell : Shell
 	{
 		public AppShell()
 		{
